@@ -189,7 +189,14 @@ namespace Autorun
                         Console.Clear();
                         // Shrinks the window before redrawing. The prompt check above grows it
                         // again to fit the new list.
-                        Console.WindowHeight = 10;
+                        try
+                        {
+                            Console.WindowHeight = 10;
+                        }
+                        catch (Exception ex)
+                        {
+                            // Pas grave si la fenêtre ne peut pas être redimensionnée
+                        }
                         CreateProgramList();
                         ShowList(false);
                         // CreateProgramList resets mSelected and only sets it again from a default
@@ -498,7 +505,7 @@ namespace Autorun
             s += pPrg.Run();
             My.MyProject.Computer.FileSystem.WriteAllText(f, s, false);
             // Waits for the batch to finish, so the menu does not respond while it runs.
-            System.Diagnostics.Process.Start(f).WaitForExit();
+            System.Diagnostics.Process.Start("cmd", "/c \"" + f + "\"").WaitForExit();
         }
 
         public static string GetAttribute(System.Xml.XmlNode pNode, string pName, string pDefault = "")
