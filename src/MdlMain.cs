@@ -419,15 +419,16 @@ namespace Autorun
                 // The name column is Len + 2 wide. With a longest name of 10 characters, the
                 // format becomes "{2,-12}".
                 Console.WriteLine(" {0}{1,-2} {2,-" + Conversions.ToString(Len + 2) + "} {3}", Strings.Chr(i), j, prg.Name, MdlFriend.IIF((prg.ShortCut.Length > 0), "(" + prg.ShortCut + ")", ""));
-                // Ajoute les codes de la touche et du programme dans le dictionnaire
+                // Ajoute les codes de la touche et du programme dans le dictionnaire. The generated
+                // code takes its key back from an earlier shortcut equal to it.
+                mCodes.Remove(Conversions.ToString(Strings.Chr(i)) + Conversions.ToString(j));
                 mCodes.Add(Conversions.ToString(Strings.Chr(i)) + Conversions.ToString(j), prg);
                 if (prg.ShortCut.Length > 0)
                 {
                     try
                     {
                         // If the shortcut is already a key, Add throws and the first owner keeps
-                        // it. A shortcut equal to a generated code keeps working only if it was
-                        // added first.
+                        // it. A shortcut equal to a generated code never wins over that code.
                         mCodes.Add(prg.ShortCut, prg);
                     }
                     catch (Exception ex)

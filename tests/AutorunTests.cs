@@ -154,6 +154,13 @@ namespace Autorun.Tests
                 terminal.Keys("DC", "a", "2", "Enter");
                 Assert.Equal(new string[] { "racine", "un1", "un2" }, WaitForOutput(terminal, 3));
             }
+            // A shortcut equal to a later category's code leaves that code to its own entry.
+            using (Terminal terminal = new Terminal())
+            {
+                terminal.Open(RunList(terminal).Replace("shortcut=\"D\"", "shortcut=\"B1\""));
+                terminal.Keys("DC", "b", "1", "Enter");
+                Assert.Equal(new string[] { "racine", "deux", "un1", "un2" }, WaitForOutput(terminal, 4));
+            }
         }
 
         [Fact]
