@@ -50,7 +50,7 @@ namespace Autorun
                         }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Pas de carte son, ou son coupé, ou volume à zéro !
             }
@@ -105,7 +105,7 @@ namespace Autorun
                         // If the save fails, the new value stays in memory for this session only.
                         MdlMain.mDocument.Save(My.Resources.Resources.FileName);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Pas grave si la sauvegarde échoue
                     }
@@ -124,7 +124,7 @@ namespace Autorun
             {
                 MdlMain.mDocument.Save(My.Resources.Resources.FileName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Pas grave si la sauvegarde échoue
             }

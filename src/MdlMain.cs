@@ -48,8 +48,7 @@ namespace Autorun
                 if (mSelected != null)
                 {
                     System.Collections.Generic.List<IRunnable> arr1 = new System.Collections.Generic.List<IRunnable>();
-                    System.Collections.Generic.List<string> arr2 = default(System.Collections.Generic.List<string>);
-                    arr2 = new System.Collections.Generic.List<string>();
+                    System.Collections.Generic.List<string> arr2 = new System.Collections.Generic.List<string>();
                     
                     arr1.AddRange(mCodes.Values);
                     arr2.AddRange(mCodes.Keys);
@@ -72,7 +71,7 @@ namespace Autorun
                         {
                             Console.WindowHeight = Console.CursorTop + 1;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             Console.WindowHeight = Console.LargestWindowHeight;
                         }
@@ -130,8 +129,7 @@ namespace Autorun
                     {
                         // Passe au programme suivant
                         System.Collections.Generic.List<IRunnable> lstPrg = new System.Collections.Generic.List<IRunnable>();
-                        System.Collections.Generic.List<string> lstCode = default(System.Collections.Generic.List<string>);
-                        lstCode = new System.Collections.Generic.List<string>();
+                        System.Collections.Generic.List<string> lstCode = new System.Collections.Generic.List<string>();
                         lstPrg.AddRange(mCodes.Values);
                         lstCode.AddRange(mCodes.Keys);
                         // With nothing selected, Down starts at the first code. This would throw
@@ -158,8 +156,7 @@ namespace Autorun
                     {
                         // Passe au programme précédent
                         System.Collections.Generic.List<IRunnable> lstPrg = new System.Collections.Generic.List<IRunnable>();
-                        System.Collections.Generic.List<string> lstCode = default(System.Collections.Generic.List<string>);
-                        lstCode = new System.Collections.Generic.List<string>();
+                        System.Collections.Generic.List<string> lstCode = new System.Collections.Generic.List<string>();
                         lstPrg.AddRange(mCodes.Values);
                         lstCode.AddRange(mCodes.Keys);
                         if (mSelected == null)
@@ -193,7 +190,7 @@ namespace Autorun
                         {
                             Console.WindowHeight = 10;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             // Pas grave si la fenêtre ne peut pas être redimensionnée
                         }
@@ -204,8 +201,7 @@ namespace Autorun
                         if (mSelected != null)
                         {
                             System.Collections.Generic.List<IRunnable> lstPrg = new System.Collections.Generic.List<IRunnable>();
-                            System.Collections.Generic.List<string> lstCode = default(System.Collections.Generic.List<string>);
-                            lstCode = new System.Collections.Generic.List<string>();
+                            System.Collections.Generic.List<string> lstCode = new System.Collections.Generic.List<string>();
                             lstPrg.AddRange(mCodes.Values);
                             lstCode.AddRange(mCodes.Keys);
                             index = lstCode[lstPrg.IndexOf(mSelected)];
@@ -214,11 +210,10 @@ namespace Autorun
                     else if (Char.IsLetter(key.KeyChar) | Char.IsNumber(key.KeyChar))
                     {
                         // Rajoute le caractère
-                        System.Collections.Generic.List<string> lst = default(System.Collections.Generic.List<string>);
+                        System.Collections.Generic.List<string> lst = new System.Collections.Generic.List<string>();
                         // The typed text is upper-cased so it matches the upper-cased shortcuts
                         // and the "A1"-style codes.
                         string s = (index + Conversions.ToString(key.KeyChar)).ToUpper();
-                        lst = new System.Collections.Generic.List<string>();
                         IRunnable prg = null;
                         lst.AddRange(mCodes.Keys);
                         foreach (string str in lst)
@@ -272,10 +267,9 @@ namespace Autorun
 
         private static void CreateProgramList()
         {
-            System.Collections.Generic.SortedList<string, IRunnable> cat;
+            System.Collections.Generic.SortedList<string, IRunnable> cat = null;
             IRunnable prg = null;
             ClsScript script = null;
-            cat = null;
             // Clears every list first so that F5 rebuilds from the file alone.
             mProgramLst.Clear();
             mCategories.Clear();
@@ -294,7 +288,7 @@ namespace Autorun
                 {
                     mDocument.Save(Autorun.My.Resources.Resources.FileName);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Pas grave si l'enregistrement échoue
                 }
@@ -349,13 +343,11 @@ namespace Autorun
                     string name = GetAttribute(node, "name", "");
                     foreach (System.Collections.Generic.SortedList<string, IRunnable> category in mCategories.Values)
                     {
-                        cat = category;
-                        foreach (IRunnable program in cat.Values)
+                        foreach (IRunnable program in category.Values)
                         {
-                            prg = program;
-                            if (name == prg.Name)
+                            if (name == program.Name)
                             {
-                                mSelected = prg;
+                                mSelected = program;
                                 break;
                             }
                         }
@@ -431,7 +423,7 @@ namespace Autorun
                         // it. A shortcut equal to a generated code never wins over that code.
                         mCodes.Add(prg.ShortCut, prg);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         //  Au cas où un code est déjà prévu pour ca
                     }
@@ -497,7 +489,6 @@ namespace Autorun
             string s;
             // The file has a fixed name in the temp folder and is overwritten on each run.
             string f = System.IO.Path.Combine(My.MyProject.Computer.FileSystem.SpecialDirectories.Temp, "Autorun.bat");
-            s = "";
             // The first line is the drive letter of the application folder, such as "C:", because
             // cd alone does not switch drives.
             s = My.MyProject.Application.Info.DirectoryPath.Substring(0, 2) + "\r\n";
