@@ -112,14 +112,14 @@ namespace Autorun
                     return;
                 }
             }
-            System.Xml.XmlNode eMain = MdlMain.mDocument.CreateElement("option");
+            System.Xml.XmlNode eOption = MdlMain.mDocument.CreateElement("option");
             System.Xml.XmlAttribute ae = MdlMain.mDocument.CreateAttribute("name");
             ae.InnerText = pOptName;
-            eMain.Attributes.Append(ae);
+            eOption.Attributes.Append(ae);
             ae = MdlMain.mDocument.CreateAttribute("value");
             ae.InnerText = pValue;
-            eMain.Attributes.Append(ae);
-            MdlMain.mDocument.DocumentElement.AppendChild(eMain);
+            eOption.Attributes.Append(ae);
+            MdlMain.mDocument.DocumentElement.AppendChild(eOption);
             try
             {
                 MdlMain.mDocument.Save(My.Resources.Resources.FileName);

@@ -42,24 +42,24 @@ namespace Autorun
                 ShowList(false);
 
                 ConsoleKeyInfo key;
-                string index = "";
+                string code = "";
                 // Shows the code of a default entry in the prompt. Keys and Values are read in
                 // matching order, so the same position pairs a code with its entry.
                 if (mSelected != null)
                 {
-                    System.Collections.Generic.List<IRunnable> arr1 = new System.Collections.Generic.List<IRunnable>();
-                    System.Collections.Generic.List<string> arr2 = new System.Collections.Generic.List<string>();
+                    System.Collections.Generic.List<IRunnable> lstPrg = new System.Collections.Generic.List<IRunnable>();
+                    System.Collections.Generic.List<string> lstCode = new System.Collections.Generic.List<string>();
                     
-                    arr1.AddRange(mCodes.Values);
-                    arr2.AddRange(mCodes.Keys);
-                    index = arr2[arr1.IndexOf(mSelected)];
+                    lstPrg.AddRange(mCodes.Values);
+                    lstCode.AddRange(mCodes.Keys);
+                    code = lstCode[lstPrg.IndexOf(mSelected)];
                 }
                 while (true)
                 {
 
                     // Tant qu'on n'a pas appuyé sur Echap
                     ShowList(false);
-                    Console.Write("Code du programme à lancer : {0}   ", index);
+                    Console.Write("Code du programme à lancer : {0}   ", code);
                     // The three trailing spaces erase leftovers of a longer previous code. The
                     // cursor is then moved back to sit right after the code.
                     Console.CursorLeft = Console.CursorLeft - 3;
@@ -85,19 +85,19 @@ namespace Autorun
                     else if (key.Key == ConsoleKey.Delete)
                     {
                         // Remet à 0
-                        index = "";
+                        code = "";
                         mSelected = null;
                     }
                     else if (key.Key == ConsoleKey.Backspace)
                     {
                         // Efface le dernier caractère
-                        if (index.Length > 1)
+                        if (code.Length > 1)
                         {
-                            index = index.Substring(0, index.Length - 1);
+                            code = code.Substring(0, code.Length - 1);
                         }
-                        else if (index.Length > 0)
+                        else if (code.Length > 0)
                         {
-                            index = "";
+                            code = "";
                         }
                         else
                         {
@@ -108,7 +108,7 @@ namespace Autorun
                     {
                         IRunnable prg = null;
                         // A typed exact code takes priority over the highlighted entry.
-                        if (mCodes.TryGetValue(index, out prg))
+                        if (mCodes.TryGetValue(code, out prg))
                         {
                             Run(prg);
                             MdlFriend.Beep(MdlFriend.ESound.RunPrg);
@@ -137,14 +137,14 @@ namespace Autorun
                         if (mSelected == null)
                         {
                             mSelected = lstPrg[0];
-                            index = lstCode[0];
+                            code = lstCode[0];
                         }
                         else if (lstPrg.LastIndexOf(mSelected) < lstPrg.Count - 1)
                         {
                             mSelected = lstPrg[lstPrg.LastIndexOf(mSelected) + 1];
                             // Returns the first code stored for the new entry, which is its
                             // generated code.
-                            index = lstCode[lstPrg.IndexOf(mSelected)];
+                            code = lstCode[lstPrg.IndexOf(mSelected)];
                         }
                         else
                         {
@@ -162,12 +162,12 @@ namespace Autorun
                         if (mSelected == null)
                         {
                             mSelected = lstPrg[lstPrg.Count - 1];
-                            index = lstCode[lstPrg.IndexOf(mSelected)];
+                            code = lstCode[lstPrg.IndexOf(mSelected)];
                         }
                         else if (lstPrg.IndexOf(mSelected) > 0)
                         {
                             mSelected = lstPrg[lstPrg.IndexOf(mSelected) - 1];
-                            index = lstCode[lstPrg.IndexOf(mSelected)];
+                            code = lstCode[lstPrg.IndexOf(mSelected)];
                         }
                         else
                         {
@@ -204,7 +204,7 @@ namespace Autorun
                             System.Collections.Generic.List<string> lstCode = new System.Collections.Generic.List<string>();
                             lstPrg.AddRange(mCodes.Values);
                             lstCode.AddRange(mCodes.Keys);
-                            index = lstCode[lstPrg.IndexOf(mSelected)];
+                            code = lstCode[lstPrg.IndexOf(mSelected)];
                         }
                     }
                     else if (Char.IsLetter(key.KeyChar) | Char.IsNumber(key.KeyChar))
@@ -213,7 +213,7 @@ namespace Autorun
                         System.Collections.Generic.List<string> lst = new System.Collections.Generic.List<string>();
                         // The typed text is upper-cased so it matches the upper-cased shortcuts
                         // and the "A1"-style codes.
-                        string s = (index + Conversions.ToString(key.KeyChar)).ToUpper();
+                        string s = (code + Conversions.ToString(key.KeyChar)).ToUpper();
                         IRunnable prg = null;
                         lst.AddRange(mCodes.Keys);
                         foreach (string str in lst)
@@ -229,7 +229,7 @@ namespace Autorun
                         if (prg != null)
                         {
                             mSelected = prg;
-                            index = s;
+                            code = s;
                         }
                     }
                     else
