@@ -413,8 +413,7 @@ namespace Autorun
                 Console.WriteLine(" {0}{1,-2} {2,-" + Conversions.ToString(Len + 2) + "} {3}", Strings.Chr(i), j, prg.Name, MdlFriend.IIF((prg.ShortCut.Length > 0), "(" + prg.ShortCut + ")", ""));
                 // Ajoute les codes de la touche et du programme dans le dictionnaire. The generated
                 // code takes its key back from an earlier shortcut equal to it.
-                mCodes.Remove(Conversions.ToString(Strings.Chr(i)) + Conversions.ToString(j));
-                mCodes.Add(Conversions.ToString(Strings.Chr(i)) + Conversions.ToString(j), prg);
+                mCodes[Conversions.ToString(Strings.Chr(i)) + Conversions.ToString(j)] = prg;
                 if (prg.ShortCut.Length > 0)
                 {
                     try
